@@ -41,13 +41,13 @@ namespace CSParser
             try
             {
                 // Temporary directory and file.
-                string strOutputFileTempDirectory = Directory.CreateDirectory(Path.GetDirectoryName(strOutputFilePath) + @"\temp\").FullName;
+                string strOutputFileTempDirectory = Directory.CreateDirectory(Path.GetDirectoryName(strOutputFilePath) + @"/temp/").FullName;
                 // The temp file has the same name as the output file, inside a temp folder next to
                 // it.
                 string strOutputFileTempPath = strOutputFileTempDirectory + Path.GetFileName(strOutputFilePath);
 
                 // Template.
-                FileInfo strTemplateFilePath = new FileInfo(System.IO.Directory.GetCurrentDirectory() + @"\Templates\Template.xlsx");
+                FileInfo strTemplateFilePath = new FileInfo(System.IO.Directory.GetCurrentDirectory() + @"/Templates/Template.xlsx");
 
                 // Temporary file.
                 FileInfo strTempFileInfo = new FileInfo(strOutputFileTempPath);
