@@ -41,9 +41,9 @@ namespace CSParser
             try
             {
                 // Temporary directory and file.
-                string strOutputFileTempDirectory = Directory.CreateDirectory(Path.GetDirectoryName(strOutputFilePath) + @"/temp/").FullName;
-                // The temp file has the same name as the output file, inside a temp folder next to
-                // it.
+                string strOutputFileTempDirectory = Directory.CreateTempSubdirectory("csparser").FullName + @"/";
+                // The temp file has the same name as the output file, inside a new temp folder of
+                // its own.
                 string strOutputFileTempPath = strOutputFileTempDirectory + Path.GetFileName(strOutputFilePath);
 
                 // Template.
@@ -51,8 +51,8 @@ namespace CSParser
 
                 // Temporary file.
                 FileInfo strTempFileInfo = new FileInfo(strOutputFileTempPath);
-                // A file left over from an earlier run is deleted so the package builds a fresh
-                // one instead of reusing it.
+                // A file already at the temp path is deleted so the package builds a fresh one
+                // instead of reusing it.
                 if (strTempFileInfo.Exists)
                 {
                     strTempFileInfo.Delete();
@@ -125,6 +125,7 @@ namespace CSParser
                     {
                         System.Console.WriteLine("ERROR: " + xtrXmlExcepation.Message);
                     }
+                    xtrReader.Close();
 
                     // Save excel file.
                     excelFile.Save();
@@ -132,8 +133,8 @@ namespace CSParser
 
                     // Finish, copy output to desired output directory and delete all temp stuff.
                     System.IO.File.Copy(strOutputFileTempPath, strOutputFilePath, true);
-                    // This removes the whole temp folder recursively, including anything else
-                    // placed in it.
+                    // The temp folder was made new for this run, so removing it recursively touches
+                    // no other file.
                     System.IO.Directory.Delete(Path.GetDirectoryName(strOutputFileTempPath), true);
                 }
             }

@@ -58,6 +58,10 @@ namespace CSParser.Tests
         public void OrderFillsTheTemplate()
         {
             string output = Path.Combine(dir, "out", "pedido.xlsx");
+            // A folder named temp beside the output holds the user's own file of the same name.
+            string userFile = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "out", "temp")).FullName, "pedido.xlsx");
+            File.WriteAllText(userFile, "keep");
+            string[] tempFolders = Directory.GetDirectories(Path.GetTempPath(), "csparser*");
             Assert.Equal("", Run(Order(@"<pedido>
   <cliente nome=""Maria Souza"" cpfcnpj=""123.456.789-00"" telefone=""11 5555-0000"" endereco=""Rua A, 10""/>
   <datas emissao=""2026-12-14"" entrega=""2026-12-20""/>
@@ -77,7 +81,8 @@ namespace CSParser.Tests
             Assert.Equal("SUM(F11:F14)", sheet.Cell("F8").FormulaA1);
             book.RecalculateAllFormulas();
             Assert.Equal(16.0, sheet.Cell("F8").GetDouble());
-            Assert.False(Directory.Exists(Path.Combine(dir, "out", "temp")));
+            Assert.Equal("keep", File.ReadAllText(userFile));
+            Assert.Equal(tempFolders, Directory.GetDirectories(Path.GetTempPath(), "csparser*"));
         }
 
         [Fact]
