@@ -47,16 +47,16 @@ namespace CSParser
                 string strOutputFileTempPath = strOutputFileTempDirectory + Path.GetFileName(strOutputFilePath);
 
                 // Template.
-                FileInfo strTemplateFilePath = new FileInfo(System.IO.Directory.GetCurrentDirectory() + @"/Templates/Template.xlsx");
+                FileInfo fiTemplateFile = new FileInfo(System.IO.Directory.GetCurrentDirectory() + @"/Templates/Template.xlsx");
 
                 // Temporary file.
-                FileInfo strTempFileInfo = new FileInfo(strOutputFileTempPath);
+                FileInfo fiTempFile = new FileInfo(strOutputFileTempPath);
                 // A file already at the temp path is deleted so the package builds a fresh one
                 // instead of reusing it.
-                if (strTempFileInfo.Exists)
+                if (fiTempFile.Exists)
                 {
-                    strTempFileInfo.Delete();
-                    strTempFileInfo = new FileInfo(strOutputFileTempPath);
+                    fiTempFile.Delete();
+                    fiTempFile = new FileInfo(strOutputFileTempPath);
                 }
 
 
@@ -69,7 +69,7 @@ namespace CSParser
 
                 // The package starts from a copy of the template and writes to the temp path. That
                 // is why any old temp file is removed first.
-                using (ExcelPackage excelFile = new ExcelPackage(strTempFileInfo, strTemplateFilePath))
+                using (ExcelPackage excelFile = new ExcelPackage(fiTempFile, fiTemplateFile))
                 {
                     excelFile.DebugMode = false;
 
