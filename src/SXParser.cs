@@ -121,9 +121,9 @@ namespace CSParser
                         // malformed XML throws first, this formula is never written.
                         worksheet.Cell(8, 6).Formula = string.Format("SUM({0}:{1})", worksheet.Cell(11, 6).CellAddress, worksheet.Cell(11 + iItem, 6).CellAddress);
                     }
-                    catch (XmlException xtrXmlExcepation)
+                    catch (XmlException xmlException)
                     {
-                        System.Console.WriteLine("ERROR: " + xtrXmlExcepation.Message);
+                        System.Console.WriteLine("ERROR: " + xmlException.Message);
                     }
                     xtrReader.Close();
 
